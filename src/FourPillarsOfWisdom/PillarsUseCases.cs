@@ -20,7 +20,7 @@ namespace FourPillarsOfWisdom
         private const string DataStorageFileName = "divinations.xml";
         private const string PropertiesFileName = "properties.xml";
 
-        private m_PillarsMainForm m_PillarsMainForm;
+        private PillarsMainForm m_PillarsMainForm;
         private DataStorage m_DataStorage;
         private string m_ExecutableFolderPath;
         private string m_DataStoragePath;
@@ -30,7 +30,7 @@ namespace FourPillarsOfWisdom
         private TempFileCollectionExtended m_TempFileCollection;
         private string m_CurrentTranslation;
 
-        [Encrypt] public PillarsUseCases(m_PillarsMainForm pillarsMainForm)
+        [Encrypt] public PillarsUseCases(PillarsMainForm pillarsMainForm)
         {
             m_PillarsMainForm = pillarsMainForm;
             m_ExecutableFolderPath = AppDomain.CurrentDomain.BaseDirectory;

@@ -1,4 +1,3 @@
-using IChingAstrology;
 using System.Security;
 using IntelliProtectorService.attributes;
 

@@ -72,6 +72,7 @@ namespace HoMapLoMap {
         }
 
         public const int m_DailyCycleLength = 6;
+        public const int NUMBER_OF_LINES_PER_HEXAGRAM = m_DailyCycleLength;
         public const int m_MinimumHsiaCalendarYear = 1931;
         public const int m_MaximumHsiaCalendarYear = 2030;
 

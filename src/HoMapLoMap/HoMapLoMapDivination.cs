@@ -94,7 +94,7 @@ public class HoMapLoMapDivination: HoMapLoMapBase {
         int earthlyNumber = 0;
 
         TZ4Net.OlsonTimeZone timeZone;
-        if (userData.TimeZoneType == UserData.TimeZone.Windows) {
+        if (userData.TimeZoneType == UserData.TimezoneNameType.Win32) {
             timeZone = TZ4Net.OlsonTimeZone.GetInstanceFromWin32Name(userData.TimeZoneName);
         }
         else {
@@ -252,7 +252,7 @@ public class HoMapLoMapDivination: HoMapLoMapBase {
         // In the north, the astrological year named by a calendar year runs from the previous
         // year's winter solstice to its own. Any other hemisphere value runs from that year's
         // solstice to the next year's.
-        if (userData.LatitudeHemisphere == UserData.Latitude.North) {
+        if (userData.LatitudeHemisphere == UserData.Latitude.Nothern) {
             astrologicalYearBegin = chineseCalendar.GetWinterSolstice(year - 1);
             astrologicalYearEnd = chineseCalendar.GetWinterSolstice(year);
         }
@@ -343,7 +343,7 @@ public class HoMapLoMapDivination: HoMapLoMapBase {
         int[] eastWestPrimeMeridians = new int[] { 0, 15, 30, 45, 60, 75, 90, 105, 120, 135, 150, 165, 180 };
         int[] westEastPrimeMeridians = new int[] { 0, 15, 30, 45, 60, 75, 90, 105, 120, 135, 150, 165 };
         int[] currentPrimeMeridians =
-            (userData.LongitudeHemisphere == UserData.Longitude.East
+            (userData.LongitudeHemisphere == UserData.Longitude.Eastern
              ? eastWestPrimeMeridians : westEastPrimeMeridians);
         
         // Index of the meridian at or below the longitude, e.g. 37° gives 2 (30°) before any
@@ -388,13 +388,13 @@ public class HoMapLoMapDivination: HoMapLoMapBase {
         }
 
         /* additional adjusting by hours according to Longitude */
-        System.DateTime tmpTime = userData.LongitudeHemisphere == UserData.Longitude.East ?
+        System.DateTime tmpTime = userData.LongitudeHemisphere == UserData.Longitude.Eastern ?
             uniTimeOfBirth.AddHours(primeMeridiatePosition) : uniTimeOfBirth.AddHours(primeMeridiatePosition * -1);
         System.DateTime absoluteRightTime;
         
         /* additional adjusting by minutes according to Longitude rotating */    
         int minutesAdjustingBasedOnLongitude = tmpLongitudeDegrees * 4 + (tmpLongitudeMinutes / 15);
-        if (userData.LongitudeHemisphere == UserData.Longitude.East) {
+        if (userData.LongitudeHemisphere == UserData.Longitude.Eastern) {
             // Degrees below the chosen meridian occur only after rounding up to the next one. East
             // of the meridian adds minutes and below it subtracts; west longitudes mirror this.
             if ((userData.LongitudeDegrees - currentPrimeMeridians[primeMeridiatePosition]) >= 0) {
@@ -416,7 +416,7 @@ public class HoMapLoMapDivination: HoMapLoMapBase {
         // Fixed extra minutes by band: +1 for east up to 75°, +1 for west below 15°, +2 for west
         // from 15° to below 105°, +3 beyond that. East longitudes above 75° get nothing.
         System.DateTime trueLocalTimeOfBirth = absoluteRightTime;
-        if (userData.LongitudeHemisphere == UserData.Longitude.East) {
+        if (userData.LongitudeHemisphere == UserData.Longitude.Eastern) {
             if (userData.LongitudeDegrees <= 75) {
                 trueLocalTimeOfBirth = absoluteRightTime.AddMinutes(1);
             }

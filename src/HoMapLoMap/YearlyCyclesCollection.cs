@@ -326,7 +326,7 @@ namespace HoMapLoMap
         {
             ChineseCalendar chineseCalendar = new ChineseCalendar(userData);
 
-            if (userData.LatitudeHemisphere == Hemisphere.South)
+            if (userData.LatitudeHemisphere == UserData.Latitude.Southern)
             {
                 astrologicalYearBegin = chineseCalendar.GetWinterSolsticeForYearCurrentTimezone(astrologicalYear);
                 astrologicalYearEnd = chineseCalendar.GetWinterSolsticeForYearCurrentTimezone(astrologicalYear + 1);

@@ -424,8 +424,8 @@ namespace PillarsVisualizer
 			visualization = visualization.Replace("[time_of_birth]", divinationData.m_UserData.TimeOfBirth.ToShortTimeString());
 			string latitude = divinationData.m_UserData.LongitudeDegrees.ToString() + @"&deg; "
 								 + divinationData.m_UserData.LongitudeMinutes.ToString() + "' "
-								 + (divinationData.m_UserData.LongitudeHemisphere == LongitudeHemispheres.East ? "E " : "W ")
-								 + (divinationData.m_UserData.LatitudeHemisphere == LatitudeHemispheres.North ? "N" : "S");
+								 + (divinationData.m_UserData.LongitudeHemisphere == UserData.Longitude.Eastern ? "E " : "W ")
+								 + (divinationData.m_UserData.LatitudeHemisphere == UserData.Latitude.Nothern ? "N" : "S");
 			visualization = visualization.Replace("[coordiates]", latitude);
 			string yearPolarity = divinationResult.IsPositiveYear(divinationResult.AstrologicalYear) ? "Positive" : "Negative";
 			visualization = visualization.Replace("[year_polarity]", yearPolarity);

@@ -1,0 +1,25 @@
+using System;
+using System.Diagnostics;
+
+namespace FourPillarsOfWisdom
+{
+    /// <summary>
+    /// Opens files and URLs with the system's handler: the Windows shell there, xdg-open under Mono.
+    /// </summary>
+    public class WindowsShell
+    {
+        public enum ShowCommands
+        {
+            SW_SHOW = 5
+        }
+
+        public static void ShellExecute(IntPtr hwnd, string operation, string file, string parameters, string directory, ShowCommands showCommand)
+        {
+            ProcessStartInfo startInfo = new ProcessStartInfo(file, parameters);
+            startInfo.UseShellExecute = true;
+            startInfo.Verb = operation;
+            startInfo.WorkingDirectory = directory;
+            Process.Start(startInfo);
+        }
+    }
+}
