@@ -19,6 +19,12 @@ namespace FourPillarsOfWisdom
             startInfo.UseShellExecute = true;
             startInfo.Verb = operation;
             startInfo.WorkingDirectory = directory;
+            // Mono's shell execute does not reach the desktop's handler, so xdg-open is started.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                startInfo = new ProcessStartInfo("xdg-open", "\"" + file + "\" " + parameters);
+                startInfo.UseShellExecute = false;
+            }
             Process.Start(startInfo);
         }
     }
