@@ -1,44 +1,106 @@
 using System;
 using HoMapLoMap;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace FourPillarsOfWisdom.Tests
 {
+    /// <summary>
+    /// The chart of a birth, as PillarsUseCases makes it for every view.
+    /// </summary>
     public class ChartTests
     {
-        private readonly ITestOutputHelper m_Output;
-        public ChartTests(ITestOutputHelper output) { m_Output = output; }
-
-        internal static UserData Birth(DateTime time, string zone, int degrees, int minutes, UserData.Longitude longitude, UserData.Latitude latitude, HoMapLoMapBase.Gender sex)
+        private static HoMapLoMapDivination Chart(DateTime birth, string timeZone, int degrees, int minutes, UserData.Longitude longitude, UserData.Latitude latitude)
         {
             UserData userData = new UserData();
-            userData.TimeOfBirth = time;
-            userData.TimeZoneName = zone;
+            userData.TimeOfBirth = birth;
+            userData.TimeZoneName = timeZone;
             userData.TimeZoneType = UserData.TimezoneNameType.Olson;
             userData.LongitudeDegrees = degrees;
             userData.LongitudeMinutes = minutes;
             userData.LongitudeHemisphere = longitude;
             userData.LatitudeHemisphere = latitude;
-            userData.Sex = sex;
-            return userData;
+            userData.Sex = HoMapLoMapBase.Gender.Male;
+            HoMapLoMapDivination divination = new HoMapLoMapDivination();
+            divination.MakeDivination(userData);
+            return divination;
         }
 
-        [Theory]
-        [InlineData(1983, 5, 20, 11, 15, "Europe/London", 0, 7, 0, 0)]
-        [InlineData(1990, 1, 3, 8, 0, "Australia/Sydney", 151, 12, 1, 1)]
-        [InlineData(2000, 12, 25, 12, 0, "Asia/Shanghai", 121, 28, 1, 0)]
-        [InlineData(1920, 7, 1, 12, 0, "America/New_York", 74, 0, 0, 0)]
-        public void Dump(int y, int mo, int d, int h, int mi, string zone, int deg, int min, int lon, int lat)
+        [Fact]
+        public void NorthernBirthGivesTheWholeChart()
         {
-            HoMapLoMapDivination div = new HoMapLoMapDivination();
-            div.MakeDivination(Birth(new DateTime(y, mo, d, h, mi, 0), zone, deg, min, (UserData.Longitude)lon, (UserData.Latitude)lat, HoMapLoMapBase.Gender.Male));
-            m_Output.WriteLine("TLT {0} AY {1} month {2} season {3} {4} H {5} E {6} Y {7} M {8} D {9} Hr {10} sub {11} pre {12}/{13} later {14}/{15} preCycles {16}..{17} laterCycles {18}..{19}",
-                div.TrueLocalTimeOfBirth, div.AstrologicalYear, div.ChineseMonth.ChineseMonthNumber, div.ChineseMonth.ChineseSeasonNumber, div.ChineseMonth.ChineseSeasonName,
-                div.HeavenlyNumber, div.EarthlyNumber, div.YearlyPillar, div.MonthlyPillar, div.DailyPillar, div.HourlyPillar, div.AstrologicalYearSubcycle,
-                div.PreHeavenHexagram.HexagramNumber, div.PreHeavenHexagram.ControlLineNumber, div.LaterHeavenHexagram.HexagramNumber, div.LaterHeavenHexagram.ControlLineNumber,
-                div.PreHeavenYearlyCycles[0].m_AstrologicalYear, div.PreHeavenYearlyCycles[div.PreHeavenYearlyCycles.Count-1].m_AstrologicalYear,
-                div.LaterHeavenYearlyCycles[0].m_AstrologicalYear, div.LaterHeavenYearlyCycles[div.LaterHeavenYearlyCycles.Count-1].m_AstrologicalYear);
+            // London, 20 May 1983 11:15 BST: 10:15 UTC, +3 minutes equation of time, +1 for 0°07' W.
+            HoMapLoMapDivination chart = Chart(new DateTime(1983, 5, 20, 11, 15, 0), "Europe/London", 0, 7, UserData.Longitude.Western, UserData.Latitude.Nothern);
+
+            Assert.Equal(new DateTime(1983, 5, 20, 10, 19, 0), chart.TrueLocalTimeOfBirth);
+            Assert.Equal(1983, chart.AstrologicalYear);
+            Assert.Equal(7, chart.ChineseMonth.ChineseSeasonNumber);
+            Assert.Equal("Summer Begins", chart.ChineseMonth.ChineseSeasonName);
+            Assert.Equal(4, chart.ChineseMonth.ChineseMonthNumber);
+            Assert.Equal("2 1 6", chart.YearlyPillar.ToString());
+            Assert.Equal("7 2 7", chart.MonthlyPillar.ToString());
+            Assert.Equal("1 4 9", chart.DailyPillar.ToString());
+            Assert.Equal("7 2 7", chart.HourlyPillar.ToString());
+            Assert.Equal(39, chart.HeavenlyNumber);
+            Assert.Equal(16, chart.EarthlyNumber);
+            Assert.Equal(HoMapLoMapBase.YearlySubcycle.MiddleSubcycle, chart.AstrologicalYearSubcycle);
+            Assert.Equal(44, chart.PreHeavenHexagram.HexagramNumber);
+            Assert.Equal(1, chart.PreHeavenHexagram.ControlLineNumber);
+            Assert.Equal(1, chart.LaterHeavenHexagram.HexagramNumber);
+            Assert.Equal(4, chart.LaterHeavenHexagram.ControlLineNumber);
+            Assert.Equal(1983, chart.PreHeavenYearlyCycles[0].m_AstrologicalYear);
+            Assert.Equal(1, chart.PreHeavenYearlyCycles[0].m_AstrologicalAge);
+            Assert.Equal(51, chart.PreHeavenYearlyCycles.Count);
+            Assert.Equal(2034, chart.LaterHeavenYearlyCycles[0].m_AstrologicalYear);
+            Assert.Equal(52, chart.LaterHeavenYearlyCycles[0].m_AstrologicalAge);
+            Assert.Equal(54, chart.LaterHeavenYearlyCycles.Count);
+        }
+
+        [Fact]
+        public void SouthernBirthBeforeSpringBeginsUsesThePreviousYearsTable()
+        {
+            // Sydney, 3 January 1990 08:00 AEDT: 07:01 true local time. The southern year begins at
+            // the June solstice, and the term in force is the December solstice of 1989 (slot 22),
+            // which the southern names call "Summer Solstice".
+            HoMapLoMapDivination chart = Chart(new DateTime(1990, 1, 3, 8, 0, 0), "Australia/Sydney", 151, 12, UserData.Longitude.Eastern, UserData.Latitude.Southern);
+
+            Assert.Equal(new DateTime(1990, 1, 3, 7, 1, 0), chart.TrueLocalTimeOfBirth);
+            Assert.Equal(1989, chart.AstrologicalYear);
+            Assert.Equal(22, chart.ChineseMonth.ChineseSeasonNumber);
+            Assert.Equal(1989, chart.ChineseMonth.ChineseSeasonYear);
+            Assert.Equal("Summer Solstice", chart.ChineseMonth.ChineseSeasonName);
+            Assert.Equal(5, chart.ChineseMonth.ChineseMonthNumber);
+        }
+
+        [Fact]
+        public void BirthAfterTheWinterSolsticeBelongsToTheNextAstrologicalYear()
+        {
+            // The 2000 winter solstice is on 21 December 13:37 UTC.
+            HoMapLoMapDivination chart = Chart(new DateTime(2000, 12, 25, 12, 0, 0), "Asia/Shanghai", 121, 28, UserData.Longitude.Eastern, UserData.Latitude.Nothern);
+
+            Assert.Equal(2001, chart.AstrologicalYear);
+            Assert.Equal("Winter Solstice", chart.ChineseMonth.ChineseSeasonName);
+            Assert.Equal(HoMapLoMapBase.YearlySubcycle.LowerSubcycle, chart.AstrologicalYearSubcycle);
+        }
+
+        [Fact]
+        public void BirthOutsideTheTableBorrowsTheTermsOfAYearInside()
+        {
+            // 1920 is a leap year and borrows 1932's terms, restamped onto 1920.
+            HoMapLoMapDivination chart = Chart(new DateTime(1920, 7, 1, 12, 0, 0), "America/New_York", 74, 0, UserData.Longitude.Western, UserData.Latitude.Nothern);
+
+            Assert.Equal(1920, chart.AstrologicalYear);
+            Assert.Equal(10, chart.ChineseMonth.ChineseSeasonNumber);
+            Assert.Equal(HoMapLoMapBase.YearlySubcycle.UpperSubcycle, chart.AstrologicalYearSubcycle);
+            Assert.Equal(1920, chart.PreHeavenYearlyCycles[0].m_AstrologicalYearBegin.Year + 1);
+        }
+
+        [Fact]
+        public void BirthOutsideTheTimeZoneDataMakesNoChart()
+        {
+            HoMapLoMapDivination chart = Chart(new DateTime(1850, 6, 1, 12, 0, 0), "Europe/London", 0, 7, UserData.Longitude.Western, UserData.Latitude.Nothern);
+
+            Assert.Equal(0, chart.AstrologicalYear);
+            Assert.Null(chart.PreHeavenHexagram);
         }
     }
 }

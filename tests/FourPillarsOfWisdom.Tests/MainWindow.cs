@@ -12,6 +12,29 @@ namespace FourPillarsOfWisdom.Tests
     /// </summary>
     internal sealed class MainWindow : IDisposable
     {
+        private static Exception s_Failure;
+
+        static MainWindow()
+        {
+            Application.ThreadException += delegate(object sender, System.Threading.ThreadExceptionEventArgs e)
+            {
+                s_Failure = e.Exception;
+            };
+        }
+
+        /// <summary>
+        /// Throws what went wrong inside a dialog's action.
+        /// </summary>
+        public static void CheckDialogs()
+        {
+            Exception failure = s_Failure;
+            s_Failure = null;
+            if (failure != null)
+            {
+                throw new Exception("Dialog action failed", failure);
+            }
+        }
+
         public readonly string DataFolder;
         public PillarsMainForm Form;
 
@@ -22,7 +45,7 @@ namespace FourPillarsOfWisdom.Tests
         {
             string dataRoot = Path.Combine(Path.GetTempPath(), "pillars-test-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataRoot);
-            DataFolder = Path.Combine(dataRoot, Application.ProductName);
+            DataFolder = Path.Combine(dataRoot, "FourPillarsOfWisdom");
             Directory.CreateDirectory(DataFolder);
             if (!firstStart)
             {
@@ -71,6 +94,7 @@ namespace FourPillarsOfWisdom.Tests
         public void Click(string menuItem)
         {
             Get<ToolStripMenuItem>(menuItem).PerformClick();
+            CheckDialogs();
         }
 
         public void SelectTab(PillarsUseCases.Visualization view)
@@ -99,7 +123,7 @@ namespace FourPillarsOfWisdom.Tests
         /// <summary>
         /// Runs the action once on the first shown form with that title (a modal dialog).
         /// </summary>
-        public static void WhenShown(string title, Action<Form> action)
+        public static Timer WhenShown(string title, Action<Form> action)
         {
             Timer timer = new Timer();
             timer.Interval = 50;
@@ -110,30 +134,29 @@ namespace FourPillarsOfWisdom.Tests
                     if (form.Visible && form.Text == title)
                     {
                         timer.Stop();
-                        action(form);
+                        try
+                        {
+                            action(form);
+                        }
+                        catch (Exception e)
+                        {
+                            s_Failure = e;
+                            form.Close();
+                        }
                         return;
                     }
                 }
             };
             timer.Start();
+            return timer;
         }
 
         /// <summary>
-        /// Closes the next message box with that title and returns its text through the holder.
+        /// Closes the next message box with that title.
         /// </summary>
-        public static string[] ConfirmMessage(string title)
+        public static void ConfirmMessage(string title)
         {
-            string[] text = new string[1];
-            WhenShown(title, delegate(Form box)
-            {
-                foreach (Control control in box.Controls)
-                {
-                    text[0] += control.Text;
-                }
-                text[0] += box.Tag;
-                box.Close();
-            });
-            return text;
+            WhenShown(title, delegate(Form box) { box.Close(); });
         }
 
         public void Dispose()
