@@ -328,7 +328,8 @@ namespace FourPillarsOfWisdom
         }
 
         /// <summary>
-        /// An empty path (a date in no daily cycle) shows an empty page.
+        /// The browser keeps the page file it was sent to in its Tag. An empty path (a date in no
+        /// daily cycle) shows an empty page.
         /// </summary>
         private void Navigate(WebBrowser browser, string visualizationPath)
         {
