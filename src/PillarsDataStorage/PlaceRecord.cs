@@ -66,10 +66,6 @@ namespace PillarsDataStorage
                 while ((line = reader.ReadLine()) != null)
                 {
                     string[] fields = line.Split(',');
-                    if (fields.Length < 8)
-                    {
-                        continue;
-                    }
                     PlaceRecord place = new PlaceRecord();
                     place.m_Country = fields[0];
                     place.m_Name = fields[1];

@@ -25,7 +25,7 @@ namespace FourPillarsOfWisdom.Tests
         /// <summary>
         /// Throws what went wrong inside a dialog's action.
         /// </summary>
-        public static void CheckDialogs()
+        private static void CheckDialogs()
         {
             Exception failure = s_Failure;
             s_Failure = null;
