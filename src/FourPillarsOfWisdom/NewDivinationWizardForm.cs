@@ -275,7 +275,13 @@ namespace FourPillarsOfWisdom
             PlaceRecord selectedPlace = new PlaceRecord();
 
             // Needs a selected row. The country page selects one whenever the list is loaded or
-            // shown.
+            // shown; a click on empty space or a ctrl-click clears it, and the first row is then
+            // the fallback.
+            if (this.m_PlacesListView.SelectedItems.Count == 0)
+            {
+                this.m_PlacesListView.Items[0].Selected = true;
+            }
+
             string selectedItem = this.m_PlacesListView.SelectedItems[0].Text;
 
             // Matches by name, so when two places share a name, the first record in
@@ -363,9 +369,16 @@ namespace FourPillarsOfWisdom
             this.m_DivinationData.m_Place = this.m_PlaceOfBirthNameTextBox.Text;
             // Convert.ToInt32 throws FormatException on text that is not a number and
             // OverflowException past int.MaxValue. The key handlers limit typed input to digits
-            // and Backspace.
-            this.m_DivinationData.m_UserData.LongitudeDegrees = Convert.ToInt32(this.m_DegreesTextBox.Text);
-            this.m_DivinationData.m_UserData.LongitudeMinutes = Convert.ToInt32(this.m_MinutesTextBox.Text);
+            // and Backspace. A box emptied before Back keeps the value stored before.
+            if (this.m_DegreesTextBox.Text.Length > 0)
+            {
+                this.m_DivinationData.m_UserData.LongitudeDegrees = Convert.ToInt32(this.m_DegreesTextBox.Text);
+            }
+
+            if (this.m_MinutesTextBox.Text.Length > 0)
+            {
+                this.m_DivinationData.m_UserData.LongitudeMinutes = Convert.ToInt32(this.m_MinutesTextBox.Text);
+            }
 
             // Longitude.
             if (this.m_WestOrEastComboBox.SelectedIndex == 0)
@@ -806,10 +819,10 @@ namespace FourPillarsOfWisdom
             // Cleared on every key, so one rejected key does not block the next.
             this.m_NonNumberEntered = false;
 
-            // Allowed keys are top-row digits, keypad digits and Backspace. Keys that type no
-            // character, such as arrows or Delete, raise no KeyPress, so marking them has no
-            // effect.
-            if ((eventArgs.KeyCode < Keys.D0) || (eventArgs.KeyCode > Keys.D9))
+            // Allowed keys are top-row digits without Shift, keypad digits and Backspace. Keys
+            // that type no character, such as arrows or Delete, raise no KeyPress, so marking
+            // them has no effect.
+            if (eventArgs.Shift || (eventArgs.KeyCode < Keys.D0) || (eventArgs.KeyCode > Keys.D9))
             {
                 if ((eventArgs.KeyCode < Keys.NumPad0) || (eventArgs.KeyCode > Keys.NumPad9))
                 {

@@ -151,7 +151,9 @@ namespace HoMapLoMap {
 			// pays for the full read.
 			XmlDocument hsiaCalendarXml = new XmlDocument();
 			string resourceName = ResourceNames.ResourceModuleName + ".HsiaCalendar.xml";
-			hsiaCalendarXml.Load(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName));
+			using (System.IO.Stream hsiaCalendarStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName)) {
+				hsiaCalendarXml.Load(hsiaCalendarStream);
+			}
 			XmlNode yearNode = null;
 			foreach (XmlNode node in hsiaCalendarXml.GetElementsByTagName("year")) {
 				// The year is compared as text, so the number attribute must be written exactly as
@@ -169,7 +171,7 @@ namespace HoMapLoMap {
 			// Term strings are parsed in the culture named by the hsia element, independent of the
 			// machine's culture. NoCurrentDateDefault keeps a missing date from taking today's
 			// date.
-			IFormatProvider format = new System.Globalization.CultureInfo(hsiaCalendarXml.GetElementsByTagName("hsia")[0].Attributes["culture"].Value, true);
+			IFormatProvider format = new System.Globalization.CultureInfo(hsiaCalendarXml.GetElementsByTagName("hsia")[0].Attributes["culture"].Value, false);
 			// All stored times are in the zone named, by Windows name, in the hsia element's
 			// timezone attribute.
 			OlsonTimeZone specifiedTimeZone = TZ4Net.OlsonTimeZone.GetInstanceFromWin32Name(hsiaCalendarXml.GetElementsByTagName("hsia")[0].Attributes["timezone"].Value);
@@ -235,7 +237,9 @@ namespace HoMapLoMap {
 
 			XmlDocument hsiaCalendarXml = new XmlDocument();
 			string resourceName = ResourceNames.ResourceModuleName + ".HsiaCalendar.xml";
-			hsiaCalendarXml.Load(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName));
+			using (System.IO.Stream hsiaCalendarStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName)) {
+				hsiaCalendarXml.Load(hsiaCalendarStream);
+			}
 			XmlNode yearNode = null;
 			foreach (XmlNode node in hsiaCalendarXml.GetElementsByTagName("year")) {
 				if (node.Attributes["number"].Value == year.ToString()) {
@@ -248,7 +252,7 @@ namespace HoMapLoMap {
 			}
 			
 			DateTime[] resultArray = new DateTime[24];
-			IFormatProvider format = new System.Globalization.CultureInfo(hsiaCalendarXml.GetElementsByTagName("hsia")[0].Attributes["culture"].Value, true);
+			IFormatProvider format = new System.Globalization.CultureInfo(hsiaCalendarXml.GetElementsByTagName("hsia")[0].Attributes["culture"].Value, false);
 			foreach (XmlNode node in yearNode.ChildNodes) {
 				if (node.InnerText.Length > 0 && node.Name == "season") {
 					// A fresh UserData per term carries the term's time and the table's zone into

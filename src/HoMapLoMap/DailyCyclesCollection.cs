@@ -123,12 +123,12 @@ namespace HoMapLoMap
             dailyCycle = new DailyCycle();
             dailyCycle.m_DailyCycleHexagram = dailyCycleToContinue.m_DailyCycleHexagram;
 
-            // The first new date reuses the line number of the continued cycle's last date.
-            hexagramLineCounter = dailyCycleToContinue[dailyCycleToContinue.Count - 1].m_DailyCycleHexagramLineNumber;
+            // The first new date takes the line after the continued cycle's last date.
+            hexagramLineCounter = dailyCycleToContinue[dailyCycleToContinue.Count - 1].m_DailyCycleHexagramLineNumber + 1;
 
             initialDay = dailyCycleContinueDate;
 
-            if (hexagramLineCounter >= NUMBER_OF_LINES_PER_HEXAGRAM)
+            if (hexagramLineCounter > NUMBER_OF_LINES_PER_HEXAGRAM)
             {
                 MakeNewDailyCycle(ref dailyCycle, ref hexagramLineCounter);
             }

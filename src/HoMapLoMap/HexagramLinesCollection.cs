@@ -89,8 +89,9 @@ namespace HoMapLoMap {
             hline.m_InitialSubcycle = m_PreviousFinalSubcycle;
             hline.m_FinalSubcycle = m_PreviousFinalSubcycle;
 
+            // With no control line (0) the walk starts at line 1.
             if ( m_ControlLineNumber <= hexagramLineNumber ) {
-                CalculateSubcycles(mask, m_ControlLineNumber, hexagramLineNumber,
+                CalculateSubcycles(mask, Math.Max(m_ControlLineNumber, 1), hexagramLineNumber,
                     ref hline.m_InitialSubcycle, ref hline.m_FinalSubcycle);
             }
             else {

@@ -383,7 +383,7 @@ public class HoMapLoMapDivination: HoMapLoMapBase {
             if (srcTimeZone.IsDaylightSavingTime(userData.TimeOfBirth)) {
                 // very important to adjust only the prime meridiate - the position in the
                 // Global Time Zone - It could NOT depend on the DST adjustments!
-                uniTimeOfBirth = userData.TimeOfBirth.AddMilliseconds(srcTimeZone.RawUtcOffset.TotalMilliseconds * -1);
+                uniTimeOfBirth = AdjustToEquationOfTime(userData.TimeOfBirth.AddMilliseconds(srcTimeZone.RawUtcOffset.TotalMilliseconds * -1));
             }
         }
 

@@ -9,9 +9,10 @@ namespace FourPillarsOfWisdom.Tests
     /// </summary>
     public class ChartTests
     {
-        private static HoMapLoMapDivination Chart(DateTime birth, string timeZone, int degrees, int minutes, UserData.Longitude longitude, UserData.Latitude latitude)
+        private static HoMapLoMapDivination Chart(DateTime birth, string timeZone, int degrees, int minutes, UserData.Longitude longitude, UserData.Latitude latitude, bool notConsiderDST = false)
         {
             UserData userData = new UserData();
+            userData.NotConsiderDST = notConsiderDST;
             userData.TimeOfBirth = birth;
             userData.TimeZoneName = timeZone;
             userData.TimeZoneType = UserData.TimezoneNameType.Olson;
@@ -53,6 +54,28 @@ namespace FourPillarsOfWisdom.Tests
             Assert.Equal(2034, chart.LaterHeavenYearlyCycles[0].m_AstrologicalYear);
             Assert.Equal(52, chart.LaterHeavenYearlyCycles[0].m_AstrologicalAge);
             Assert.Equal(54, chart.LaterHeavenYearlyCycles.Count);
+
+            // The last earth segment runs on from line 3 of the 21-day one with line 4.
+            UserData male = new UserData();
+            male.Sex = HoMapLoMapBase.Gender.Male;
+            DailyCyclesCollection days = new DailyCyclesCollection(chart.PreHeavenYearlyCycles[0], chart.AstrologicalYear, male);
+            Assert.Equal(3, days[46][days[46].Count - 1].m_DailyCycleHexagramLineNumber);
+            Assert.Equal(4, days[59][0].m_DailyCycleHexagramLineNumber);
+            Assert.Equal(days[46].m_DailyCycleHexagram.HexagramNumber, days[59].m_DailyCycleHexagram.HexagramNumber);
+
+            // Without a control line the subcycles are counted from line 1.
+            HexagramLine firstLine = new HexagramLinesCollection(new Hexagram(1))[1];
+            Assert.Equal(1, firstLine.m_InitialSubcycle);
+            Assert.Equal(9, firstLine.m_FinalSubcycle);
+        }
+
+        [Fact]
+        public void DaylightSavingTimeLeftOutKeepsTheEquationOfTime()
+        {
+            // 11:15 taken as GMT, +3 minutes equation of time, +1 for 0°07' W.
+            HoMapLoMapDivination chart = Chart(new DateTime(1983, 5, 20, 11, 15, 0), "Europe/London", 0, 7, UserData.Longitude.Western, UserData.Latitude.Nothern, true);
+
+            Assert.Equal(new DateTime(1983, 5, 20, 11, 19, 0), chart.TrueLocalTimeOfBirth);
         }
 
         [Fact]

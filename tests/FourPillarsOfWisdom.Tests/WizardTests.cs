@@ -94,6 +94,7 @@ namespace FourPillarsOfWisdom.Tests
                 MainWindow.WhenShown(WizardTitle, delegate(Form wizard)
                 {
                     EnterNames(wizard, "Own place");
+                    MainWindow.Find<ListView>(wizard, "m_PlacesListView").SelectedItems[0].Selected = false;
                     MainWindow.Find<CheckBox>(wizard, "m_PlaceNotInListCheckBox").Checked = true;
                     Next(wizard);
                     Button next = MainWindow.Find<Button>(wizard, "m_NextButton");
@@ -101,7 +102,10 @@ namespace FourPillarsOfWisdom.Tests
                     Assert.True(next.Enabled);
                     degrees.Text = string.Empty;
                     Assert.False(next.Enabled);
+                    Back(wizard);
+                    Next(wizard);
                     Assert.True(Type(degrees, Keys.A, 'a'));
+                    Assert.True(Type(degrees, Keys.D1 | Keys.Shift, '!'));
                     Assert.False(Type(degrees, Keys.D1, '1'));
                     degrees.Text = "12";
                     MainWindow.Find<TextBox>(wizard, "m_MinutesTextBox").Text = "30";
