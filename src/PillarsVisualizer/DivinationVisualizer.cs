@@ -63,7 +63,10 @@ namespace PillarsVisualizer
 			ArrayList availableTranslations = new ArrayList();
 			string translationsResourceName = ResourceNames.ResourceModuleName + @".IChingTranslations.xml";
 			XmlDocument xmlDoc = new XmlDocument();
-			xmlDoc.Load(Assembly.GetExecutingAssembly().GetManifestResourceStream(translationsResourceName));
+			using (Stream resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(translationsResourceName))
+			{
+				xmlDoc.Load(resourceStream);
+			}
 			foreach(XmlNode translation in xmlDoc.GetElementsByTagName("translation"))
 			{
 				// Every translation element must have a name attribute. Names are returned in
@@ -97,8 +100,10 @@ namespace PillarsVisualizer
 		private string GetYearlyCycleTemplate()
 		{
 			string htmlTemplateResourceName = ResourceNames.ResourceModuleName + @".HexagramTemplates.YearlyCycleTemplate.html";
-			StreamReader htmlTemplateReader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(htmlTemplateResourceName));
-			return htmlTemplateReader.ReadToEnd();
+			using (StreamReader htmlTemplateReader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(htmlTemplateResourceName)))
+			{
+				return htmlTemplateReader.ReadToEnd();
+			}
 		}
 
 		/// <summary>
@@ -244,8 +249,10 @@ namespace PillarsVisualizer
 		private string GetDailyCycleTemplate()
 		{
 			string htmlTemplateResourceName = ResourceNames.ResourceModuleName + @".HexagramTemplates.DailyCycleTemplate.html";
-			StreamReader htmlTemplateReader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(htmlTemplateResourceName));
-			return htmlTemplateReader.ReadToEnd();
+			using (StreamReader htmlTemplateReader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(htmlTemplateResourceName)))
+			{
+				return htmlTemplateReader.ReadToEnd();
+			}
 		}
 
 		/// <summary>
@@ -373,8 +380,10 @@ namespace PillarsVisualizer
 		private string GetFourPillarsTemplate()
 		{
 			string htmlTemplateResourceName = ResourceNames.ResourceModuleName + @".HexagramTemplates.FourPillarsTemplate.html";
-			StreamReader htmlTemplateReader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(htmlTemplateResourceName));
-			return htmlTemplateReader.ReadToEnd();
+			using (StreamReader htmlTemplateReader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(htmlTemplateResourceName)))
+			{
+				return htmlTemplateReader.ReadToEnd();
+			}
 		}
 
 		/// <summary>
@@ -878,7 +887,10 @@ namespace PillarsVisualizer
 		{
 			XmlNode usingTranslationNode = null;
 			XmlDocument translationXmlDocument = new XmlDocument();
-			translationXmlDocument.Load(Assembly.GetExecutingAssembly().GetManifestResourceStream(m_TranslationsResourceName));
+			using (Stream resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(m_TranslationsResourceName))
+			{
+				translationXmlDocument.Load(resourceStream);
+			}
 			foreach (XmlNode translationNode in translationXmlDocument.GetElementsByTagName("translation"))
 			{
 				// Returns the first translation with the exact name, or null if none has it. With
@@ -900,6 +912,7 @@ namespace PillarsVisualizer
 			hexagramTemplateResourceName = ResourceNames.ResourceModuleName + @"." + hexagramTemplateResourceName;
 			StreamReader hexagramTemplateResourceReader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(hexagramTemplateResourceName));
 			string hexagramTemplate = hexagramTemplateResourceReader.ReadToEnd();
+			hexagramTemplateResourceReader.Close();
 			ReplaceImagesPath(ref hexagramTemplate);
 			// substitute parameters
 			hexagramTemplate = hexagramTemplate.Replace("[hexagram_number]", hexagram.HexagramNumber.ToString());
@@ -1015,7 +1028,10 @@ namespace PillarsVisualizer
 				ArrayList foundIChingCardDecks = new ArrayList();
 				string decksInformationXmlResourceName = ResourceNames.ResourceModuleName + @".IChingCards.xml";
 				XmlDocument xmlDoc = new XmlDocument();
-				xmlDoc.Load(Assembly.GetExecutingAssembly().GetManifestResourceStream(decksInformationXmlResourceName));
+				using (Stream resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(decksInformationXmlResourceName))
+				{
+					xmlDoc.Load(resourceStream);
+				}
 				foreach (XmlNode deck in xmlDoc.GetElementsByTagName("deck"))
 				{
 					IChingDeck iChingDeckData = new IChingDeck();
@@ -1041,9 +1057,11 @@ namespace PillarsVisualizer
 				}
 				// open cards zip
 				string cardsZipResourceName = ResourceNames.ResourceModuleName + @".IChingCards.zip";
+				ZipFile cardsZip = null;
+				Stream fileStream = null;
 				try
 				{
-					ZipFile cardsZip = new ZipFile(Assembly.GetExecutingAssembly().GetManifestResourceStream(cardsZipResourceName));
+					cardsZip = new ZipFile(Assembly.GetExecutingAssembly().GetManifestResourceStream(cardsZipResourceName));
 
 					// extract image
 					string imageEntryName = deck.m_Catalogue + @"/" + hexagramNumber.ToString("00") + @".jpg";
@@ -1057,7 +1075,7 @@ namespace PillarsVisualizer
 					deck.m_CardImagePath = tempFileCollection.AddAutoGeneratedFileExtension(@"jpg");
 					byte[] buffer = new byte[entry.Size];
 					Stream zipStream = cardsZip.GetInputStream(entry);
-					Stream fileStream = File.Create(deck.m_CardImagePath);
+					fileStream = File.Create(deck.m_CardImagePath);
 					int totalRead = 0;
 					int bytesRead;
 					// Read may return fewer bytes than requested, so the loop continues until the
@@ -1085,6 +1103,18 @@ namespace PillarsVisualizer
 					// Any exception while opening, locating or reading the entry counts as "no
 					// card for this deck".
 					return false;
+				}
+				finally
+				{
+					// The card file and the zip are closed on every path, an exception included.
+					if (fileStream != null)
+					{
+						fileStream.Close();
+					}
+					if (cardsZip != null)
+					{
+						cardsZip.Close();
+					}
 				}
 				return true;
 			}
@@ -1321,7 +1351,7 @@ namespace PillarsVisualizer
 			string chartDataTempFileName = tempFileCollection.AddAutoGeneratedFileExtension("xml");
 			StreamWriter chartDataTempFileWriter = File.CreateText(chartDataTempFileName);
 			chartDataTempFileWriter.Write(chartData);
-			chartDataTempFileWriter.Flush();
+			chartDataTempFileWriter.Close();
 			return chartDataTempFileName;
 		}
 
@@ -1333,7 +1363,7 @@ namespace PillarsVisualizer
 			string tempFileName = tempFileCollection.AddAutoGeneratedFileExtension("html");
 			StreamWriter chartDataTempFileWriter = File.CreateText(tempFileName);
 			chartDataTempFileWriter.Write(visualization);
-			chartDataTempFileWriter.Flush();
+			chartDataTempFileWriter.Close();
 			return tempFileName;
 		}
 	}
