@@ -174,6 +174,8 @@ namespace HoMapLoMap {
 				{'B', 'D', 'F', 'H', 'J'},
 				//Year ending in 0 Bing
 				{'C', 'E', 'G', 'I', 'A'},
+				// From the winter solstice (term 22) the astrological year, and so the year stem passed
+				// in, is already the next one, so the last three rows sit one stem pair on.
 				//Year ending in 1 Jia
 				{'A', 'C', 'E', 'G', 'I'},
 				//Year ending in 2 Yi
