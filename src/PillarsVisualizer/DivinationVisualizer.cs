@@ -259,7 +259,7 @@ namespace PillarsVisualizer
 		/// Gets formatted representation of a daily cycle hexagrams.
 		/// </summary>
 		/// <param name="dailyCycle">Daily cycle.</param>
-		/// <param name="concreteDate">Date in daily cycle to highlight.</param>
+		/// <param name="concreteDate">Date that picked the daily cycle. The page is kept for the whole cycle, so today, not this date, is the day highlighted.</param>
 		/// <param name="tempFileCollection">Temp file collection that receives the generated files.</param>
 		/// <returns>Name of the file with text visualization of the hexagram.</returns>
 		[Encrypt]
@@ -431,6 +431,7 @@ namespace PillarsVisualizer
 			visualization = visualization.Replace("[country]", divinationData.m_Country);
 			visualization = visualization.Replace("[timezone]", divinationData.m_UserData.TimeZoneName);
 			visualization = visualization.Replace("[time_of_birth]", divinationData.m_UserData.TimeOfBirth.ToShortTimeString());
+			// Longitude is stored in degrees and minutes, latitude only as its hemisphere.
 			string latitude = divinationData.m_UserData.LongitudeDegrees.ToString() + @"&deg; "
 								 + divinationData.m_UserData.LongitudeMinutes.ToString() + "' "
 								 + (divinationData.m_UserData.LongitudeHemisphere == UserData.Longitude.Eastern ? "E " : "W ")
